@@ -38,6 +38,9 @@ namespace FM.UI
         /// <summary>How many bookmarks the row shows; the host lays the list out from it.</summary>
         public int Shown;
 
+        /// <summary>A destroyed module lets go of its data, as the game's does.</summary>
+        private protected override void OnDestroy() => m_dataHandler = null;
+
         // Example: 400 of space, 100 a bookmark and a cap of 6 show 4 of the user's 12.
         public void UpdateMaxBookmarks(Breakpoint breakpoint)
         {

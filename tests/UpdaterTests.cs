@@ -3,7 +3,6 @@
  */
 using System.Net;
 using System.Net.Sockets;
-using BepInEx.Logging;
 using FMActionLink.Updater;
 using Xunit;
 
@@ -41,7 +40,8 @@ public class UpdaterTests
     private static string Run(string catalog)
     {
         using var game = new Game(("FMActionLink.Updater.cfg", $"[Atualizador]\nCatalogo = {catalog}\n"));
-        PluginAutoUpdater.Start("FMTweaks.FM27", "1.0.0", new ManualLogSource("FM Tweaks")).Wait();
+        // The plug-in's Load starts the check in the background; its last line says how it ended.
+        for (var waited = 0; waited < 100 && !game.Log.ToString().Contains("atualizador:"); waited++) Thread.Sleep(100);
         return game.Log.ToString();
     }
 

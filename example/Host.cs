@@ -41,7 +41,7 @@ public sealed class Host : IDisposable
         GameScreens.Layout(Document, Module);
         foreach (var behaviour in UnityEngine.Object.FindObjectsByType(typeof(MonoBehaviour), FindObjectsSortMode.None))
             behaviour.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(behaviour, null);
-        Mouse.leftButton.wasPressedThisFrame = Mouse.leftButton.wasReleasedThisFrame = false;
+        Mouse.leftButton.wasPressedThisFrame = false;
     }
 
     public void Wait(float seconds)
@@ -61,8 +61,7 @@ public sealed class Host : IDisposable
 
     public void Press(bool down)
     {
-        Mouse.leftButton.isPressed = down;
-        (down ? ref Mouse.leftButton.wasPressedThisFrame : ref Mouse.leftButton.wasReleasedThisFrame) = true;
+        Mouse.leftButton.isPressed = Mouse.leftButton.wasPressedThisFrame = down;
         Step();
     }
 

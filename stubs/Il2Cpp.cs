@@ -22,8 +22,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
     {
         private readonly T[] items;
         public Il2CppReferenceArray(T[] items) => this.items = items;
-        public int Length => items.Length;
-        public T this[int index] => items[index];
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)items).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }

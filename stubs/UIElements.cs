@@ -70,7 +70,6 @@ namespace UnityEngine.UIElements
         public StyleValue<float> borderBottomLeftRadius { get => Get<float>(); set => Put(value); }
         public StyleValue<float> borderBottomRightRadius { get => Get<float>(); set => Put(value); }
         public StyleValue<float> flexShrink { get => Get<float>(); set => Put(value); }
-        public StyleValue<float> fontSize { get => Get<float>(); set => Put(value); }
         public StyleValue<Align> alignSelf { get => Get<Align>(); set => Put(value); }
         public StyleValue<Align> alignItems { get => Get<Align>(); set => Put(value); }
         public StyleValue<Justify> justifyContent { get => Get<Justify>(); set => Put(value); }
@@ -100,7 +99,6 @@ namespace UnityEngine.UIElements
 
     public interface IPanel
     {
-        VisualElement visualTree { get; }
         VisualElement Pick(Vector2 point);
     }
 
@@ -214,8 +212,8 @@ namespace UnityEngine.UIElements
     /// <summary>The panel of one UI document: Pick walks it top-down, later siblings drawn on top.</summary>
     public class Panel : IPanel
     {
+        private readonly VisualElement visualTree;
         public Panel(VisualElement visualTree) => this.visualTree = visualTree;
-        public VisualElement visualTree { get; }
         public VisualElement Pick(Vector2 point) => Pick(visualTree, point);
 
         private static VisualElement Pick(VisualElement element, Vector2 point)

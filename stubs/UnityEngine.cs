@@ -7,7 +7,7 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
@@ -72,7 +72,6 @@ namespace UnityEngine
     {
         public static float Round(float f) => MathF.Round(f);
         public static float Min(float a, float b) => MathF.Min(a, b);
-        public static float Max(float a, float b) => MathF.Max(a, b);
     }
 
     public record struct Vector2(float x, float y)
@@ -140,6 +139,6 @@ namespace UnityEngine.InputSystem.Controls
 
     public class ButtonControl
     {
-        public bool isPressed, wasPressedThisFrame, wasReleasedThisFrame;
+        public bool isPressed, wasPressedThisFrame;
     }
 }

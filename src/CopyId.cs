@@ -277,7 +277,7 @@ internal static class CopyId
 		Line(painter, [At(14.75f, 9.25f), At(14.75f, 6.25f), At(6.25f, 6.25f), At(6.25f, 14.75f), At(9.25f, 14.75f)]);
 	}
 
-	private static void Line(Painter2D painter, params Vector2[] points)
+	internal static void Line(Painter2D painter, params Vector2[] points)
 	{
 		painter.BeginPath();
 		// Needs at least one point; each later point is joined to the one before.

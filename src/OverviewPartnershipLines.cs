@@ -87,13 +87,7 @@ internal static class OverviewPartnershipLines
         var painter = context.painter2D;
         painter.strokeColor = LineColour;
         painter.lineWidth = 2f;
-        foreach (var (from, to) in drawn)
-        {
-            painter.BeginPath();
-            painter.MoveTo(from);
-            painter.LineTo(to);
-            painter.Stroke();
-        }
+        foreach (var (from, to) in drawn) CopyId.Line(painter, from, to);
     }
 
     // Every element under root, shown or not: the other tabs' pitches are hidden while Combined shows.

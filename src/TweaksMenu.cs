@@ -49,7 +49,9 @@ internal static class TweaksMenu
 
         Padlock.Dica = Texts.PadlockTexts;
         Padlock.Passo("menu", CadeadoDosBotoes.SkinCarregada, new List<(string papel, VisualElement veiculo)> { ("botao", button) }, button);
-        foreach (var (tweak, line) in lines) line.text = Describe(tweak);
+        // The lines are only worded while the panel shows.
+        if (panel.resolvedStyle.display == DisplayStyle.Flex)
+            foreach (var (tweak, line) in lines) line.text = Describe(tweak);
 
         var mouse = Mouse.current;
         if (mouse == null || !mouse.leftButton.wasPressedThisFrame || Padlock.Destrancado) return;
@@ -114,12 +116,6 @@ internal static class TweaksMenu
         var painter = context.painter2D;
         painter.strokeColor = Color.white;
         painter.lineWidth = 2f;
-        foreach (var y in new[] { 7f, 12f, 17f })
-        {
-            painter.BeginPath();
-            painter.MoveTo(new Vector2(5f, y));
-            painter.LineTo(new Vector2(19f, y));
-            painter.Stroke();
-        }
+        foreach (var y in new[] { 7f, 12f, 17f }) CopyId.Line(painter, new(5f, y), new(19f, y));
     }
 }

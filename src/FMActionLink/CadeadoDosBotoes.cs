@@ -72,6 +72,7 @@ public sealed class CadeadoDosBotoes
             {
                 Destrancado = !Destrancado;
                 arrasto = null;
+                cadeado.MarkDirtyRepaint();
             }
             else if (Destrancado)
             {
@@ -93,7 +94,6 @@ public sealed class CadeadoDosBotoes
         cadeado.style.display = DisplayStyle.Flex;
         dica.style.left = lugar.x;
         dica.style.top = lugar.y + Tamanho + Folga;
-        cadeado.MarkDirtyRepaint();
     }
 
     public void Esconder()

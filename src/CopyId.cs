@@ -175,7 +175,7 @@ internal static class CopyId
 		copied.text = Texts.T("Copied");
 		// Copying the classes lets the same stylesheet rules that style the ID text style the
 		// notice.
-		var classList = ((VisualElement)idText).GetClasses().TryCast<Il2CppSystem.Collections.Generic.List<string>>();
+		var classList = idText.GetClasses().TryCast<Il2CppSystem.Collections.Generic.List<string>>();
 		if (classList != null)
 		{
 			for (var i = 0; i < classList.Count; i++)
@@ -260,7 +260,7 @@ internal static class CopyId
 		Vector2 At(float x, float y) => new(box.x + (x * scale), box.y + (y * scale));
 		var painter = context.painter2D;
 		// The ID's own colour, dimmed unless hovered.
-		var resting = ((VisualElement)idText).resolvedStyle.color;
+		var resting = idText.resolvedStyle.color;
 		resting.a *= hover ? 1f : 0.75f;
 		painter.strokeColor = showingCopied ? CheckColour : resting;
 		painter.lineWidth = (showingCopied ? 2f : 1.5f) * scale;

@@ -365,7 +365,7 @@ internal static class MatchTableHighlight
             textsScreen == screen
             && textsByName != null
             && !textsByName.ContainsKey(name)
-            && Time.unscaledTime - lastTextsScan > 1f;
+            && Time.unscaledTime - lastTextsScan > RescanSeconds;
 
         if (textsScreen != screen || textsByName == null || stale || neverSeen)
         {

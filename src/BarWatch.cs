@@ -132,11 +132,11 @@ internal static class BarWatch
 		var measure = Measure();
 		var baseline = originals[slot].SpaceAvailable;
 		var current = Get(slot).SpaceAvailable;
-		// bought has a value only when a write is due; null keeps the current settings.
-		var bought = rule.Next(measure, baseline, current);
-		if (bought.HasValue)
+		// offered has a value only when a write is due; null keeps the current settings.
+		var offered = rule.Next(measure, baseline, current);
+		if (offered.HasValue)
 		{
-			var space = bought.Value;
+			var space = offered.Value;
 			if (space > baseline)
 			{
 				Write(space);

@@ -83,10 +83,10 @@ internal static class CopyId
 			var pointer = mouse.position.ReadValue();
 			// The Input System counts y from the bottom of the screen and panels count from the
 			// top, hence the flip before converting.
-			var overAtPanelSpace = RuntimePanelUtils.ScreenToPanel(icon.panel, new Vector2(pointer.x, Screen.height - pointer.y));
+			var pointerOnPanel = RuntimePanelUtils.ScreenToPanel(icon.panel, new Vector2(pointer.x, Screen.height - pointer.y));
 			// Pick gives the topmost element at that point; comparing Pointer values, the native
 			// objects behind the wrappers, makes a click count only when nothing covers the icon.
-			over = icon.worldBound.Contains(overAtPanelSpace) && icon.panel.Pick(overAtPanelSpace)?.Pointer == icon.Pointer;
+			over = icon.worldBound.Contains(pointerOnPanel) && icon.panel.Pick(pointerOnPanel)?.Pointer == icon.Pointer;
 			// wasPressedThisFrame makes one press copy once, not on every frame the button is
 			// held.
 			if (over && mouse.leftButton.wasPressedThisFrame && !Padlock.Destrancado)

@@ -8,14 +8,14 @@ internal sealed class SearchGate
 {
     private const float RetrySeconds = 5f;
 
-    private int openedAt = int.MinValue;
+    private int openedChanges = int.MinValue;
     private float openedTime = float.NegativeInfinity;
 
     /// <summary>Example: opened at 10 s with 3 changes, it stays shut at 12 s with 3 and opens at 12 s with 4, or at 15 s.</summary>
     public bool Open(float now, int changes)
     {
-        if (changes == openedAt && now < openedTime + RetrySeconds) return false;
-        openedAt = changes;
+        if (changes == openedChanges && now < openedTime + RetrySeconds) return false;
+        openedChanges = changes;
         openedTime = now;
         return true;
     }
